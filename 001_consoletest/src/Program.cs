@@ -1,6 +1,8 @@
 using DBFactoryLayer;
+using Npgsql;
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 
 namespace console_test
 {
@@ -9,6 +11,7 @@ namespace console_test
         static void Main(string[] args)
         {
             // Must run before either loop, which both call DataFactory.
+            DbProviderFactories.RegisterFactory("Npgsql", NpgsqlFactory.Instance);
             DataFactory.load();
             
             executeTry();

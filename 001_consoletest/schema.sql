@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS series (series integer, x integer, y bigint);
