@@ -7,8 +7,7 @@ if ! command -v pg_ctlcluster >/dev/null || [ -z "$(ls /usr/lib/postgresql 2>/de
     DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
 ver=$(ls /usr/lib/postgresql | sort -n | tail -1)
-pg_lsclusters -h | grep -q "^$ver main" || pg_createcluster "$ver" main
-pg_ctlcluster "$ver" main start 2>/dev/null || pg_lsclusters -h | grep "^$ver main" | grep -q online
+pg_ctlcluster "$ver" main status >/dev/null || pg_ctlcluster "$ver" main start
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='backend'\"" | grep -q 1 \
     || su postgres -c "psql -c \"CREATE ROLE backend LOGIN PASSWORD 'backend'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='backend'\"" | grep -q 1 \
