@@ -354,14 +354,13 @@ namespace DBFactoryLayer
 
                     while (reader.Read())
                     {
-                        // One tuple is added per row, pairing a column name with its value.
+                        // One tuple is added per column of each row, pairing the column name with its value.
                         Tuple<string, Object> riga = null;
                         for (int i = 0; i < reader.FieldCount; i++)
                         {   
                             riga = new Tuple<string, Object>(reader.GetName(i), reader.GetValue(i));
+                            items.Add(riga);
                         }
-
-                        items.Add(riga);
                     }
 
 

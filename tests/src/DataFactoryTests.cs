@@ -98,10 +98,10 @@ namespace tests
         }
 
         [Fact]
-        public void executeReaderTuples_una_tupla_per_riga()
+        public void executeReaderTuples_una_tupla_per_colonna()
         {
-            List<Tuple<string, Object>> righe = DataFactory.executeReaderTuples("SELECT g AS x FROM generate_series(1, @n) AS g", pars("n", 2));
-            Assert.Equal(new[] { Tuple.Create("x", (Object)1), Tuple.Create("x", (Object)2) }, righe);
+            List<Tuple<string, Object>> righe = DataFactory.executeReaderTuples("SELECT g AS x, g * 10 AS y FROM generate_series(1, @n) AS g", pars("n", 2));
+            Assert.Equal(new[] { Tuple.Create("x", (Object)1), Tuple.Create("y", (Object)10), Tuple.Create("x", (Object)2), Tuple.Create("y", (Object)20) }, righe);
         }
 
         [Fact]
