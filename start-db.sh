@@ -12,4 +12,4 @@ su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='backend'\"" | 
     || su postgres -c "psql -c \"CREATE ROLE backend LOGIN PASSWORD 'backend'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='backend'\"" | grep -q 1 \
     || su postgres -c "createdb -O backend backend"
-PGPASSWORD=backend psql -h localhost -U backend -d backend -v ON_ERROR_STOP=1 -f 001_consoletest/schema.sql
+PGPASSWORD=backend psql -h localhost -U backend -d backend -v ON_ERROR_STOP=1 -f console_test/schema.sql

@@ -12,7 +12,7 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// test dei job di DataFactory e di consoletest sul database avviato da start-db.sh
+    /// test dei job di DataFactory e di console_test sul database avviato da start-db.sh
     /// (una sola classe, quindi i test non girano in parallelo sui campi statici)
     /// </summary>
     public class DataFactoryTests
@@ -29,10 +29,10 @@ namespace tests
         }
 
         [Fact]
-        public void consoletest_scrive_1000_righe_per_serie()
+        public void console_test_scrive_1000_righe_per_serie()
         {
             DataFactory.executeNonQuery("DELETE FROM series");
-            using (Process p = Process.Start("dotnet", Path.Combine(AppContext.BaseDirectory, "consoletest.dll")))
+            using (Process p = Process.Start("dotnet", Path.Combine(AppContext.BaseDirectory, "console_test.dll")))
             {
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
