@@ -63,9 +63,7 @@ namespace DBFactoryLayer
         /// <returns>DataTable</returns>
         public static DataTable getProviderFactoryClasses()
         {
-            DataTable dataTable = DbProviderFactories.GetFactoryClasses();
-
-            return dataTable;
+            return DbProviderFactories.GetFactoryClasses();
         }
 
         /// <summary>
@@ -355,11 +353,9 @@ namespace DBFactoryLayer
                     while (reader.Read())
                     {
                         // One tuple is added per column of each row, pairing the column name with its value.
-                        Tuple<string, Object> riga = null;
                         for (int i = 0; i < reader.FieldCount; i++)
                         {   
-                            riga = new Tuple<string, Object>(reader.GetName(i), reader.GetValue(i));
-                            items.Add(riga);
+                            items.Add(new Tuple<string, Object>(reader.GetName(i), reader.GetValue(i)));
                         }
                     }
 
