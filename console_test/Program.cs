@@ -34,7 +34,7 @@ namespace console_test
                 {
                     timespan = DateTime.Now - datetime;
                     string sql = "INSERT INTO  series (series, x, y ) VALUES (@series,@x,@y)";
-                    System.Collections.Generic.Dictionary<string, object> value = new System.Collections.Generic.Dictionary<string, object>();
+                    Dictionary<string, object> value = new Dictionary<string, object>();
                     value.Add("series", 1);
                     value.Add("x", i);
                     // Elapsed time since the loop started, stored as ticks (100 ns each), so 1 ms
@@ -60,7 +60,7 @@ namespace console_test
                 {
                     timespan = DateTime.Now - datetime;
                     string sql = "INSERT INTO  series (series, x, y ) VALUES (@series,@x,@y)";
-                    System.Collections.Generic.Dictionary<string, object> value = new System.Collections.Generic.Dictionary<string, object>();
+                    Dictionary<string, object> value = new Dictionary<string, object>();
                     value.Add("series", 2);
                     value.Add("x", i);
                     value.Add("y", timespan.Ticks);
